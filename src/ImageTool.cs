@@ -654,11 +654,11 @@ namespace TaldeRa.BaseCommon
             int height = img.Height / compressionRatio;
 
             Bitmap bmp = new Bitmap(width, height);
-            Graphics graphics = Graphics.FromImage(bmp);
             // MakeTransparent runs on the blank canvas before drawing. Pixels drawn from img
             // afterwards keep their own colours, including the chosen colour. The input image is
             // not disposed here.
             bmp.MakeTransparent(Color);
+            Graphics graphics = Graphics.FromImage(bmp);
             graphics.DrawImage(img, new Rectangle(0, 0, bmp.Width, height), 0, 0, img.Width, img.Height, GraphicsUnit.Pixel);
             graphics.Dispose();
             graphics = null;
@@ -824,14 +824,17 @@ namespace TaldeRa.BaseCommon
                 g.Transform = matrix;
              }
             //绘制指定图像，使其左上角位于指定位置
-            g.DrawImage(_image, new Point(recDest.X, recDest.Y));
+            using (Image copy = new Bitmap(_image))
+            {
+                g.DrawImage(copy, new Point(recDest.X, recDest.Y));
+            }
 
             //恢复原来的变换矩阵
             g.Transform = oldMatrix;
             //回收资源
             g.Dispose();
-            // The image is drawn onto itself, so the rotated copy overwrites its own pixels and is
-            // clipped to the original bounds.
+            // The image is drawn from a copy of itself, so the rotated copy overwrites its own
+            // pixels and is clipped to the original bounds.
             g= null;
         }
  

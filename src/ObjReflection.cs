@@ -22,11 +22,11 @@ namespace TaldeRa.BaseCommon
             //确定编译器选项
             CompilerParameters objCompilerParameters = new CompilerParameters();
             //添加引入的dll
-            objCompilerParameters.ReferencedAssemblies.Add("system.dll"); //添加dll
+            objCompilerParameters.ReferencedAssemblies.Add("System.dll"); //添加dll
             // Only these three framework assemblies can be referenced by the compiled source;
             // anything else fails to compile.
-            objCompilerParameters.ReferencedAssemblies.Add("system.data.dll");//添加dll
-            objCompilerParameters.ReferencedAssemblies.Add("system.xml.dll");//添加dll
+            objCompilerParameters.ReferencedAssemblies.Add("System.Data.dll");//添加dll
+            objCompilerParameters.ReferencedAssemblies.Add("System.Xml.dll");//添加dll
             objCompilerParameters.GenerateExecutable = false; //不生成可执行文件
             objCompilerParameters.GenerateInMemory = false; //编译到文件而不是内存
             // The output is written as a file named dllname + ".dll" in the current working

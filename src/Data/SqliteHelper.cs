@@ -180,13 +180,12 @@ namespace TaldeRa.BaseCommon.Data
             SQLiteDataReader rdr = null;
             if (connection != null)
             {
+                GetTrueConnection(ref connection);
                 SQLiteConnection conn = new SQLiteConnection(connection);
                 conn.Open();
                 SQLiteCommand cmd = conn.CreateCommand();
                 try
                 {
-                    GetTrueConnection(ref connection);
-
                     PrepareCommand(cmd, conn, null, cmdType, cmdText, null);
                     rdr = cmd.ExecuteReader();
                 }
@@ -216,13 +215,12 @@ namespace TaldeRa.BaseCommon.Data
             SQLiteDataReader rdr = null;
             if (connection != null)
             {
+                GetTrueConnection(ref connection);
                 SQLiteConnection conn = new SQLiteConnection(connection);
                 conn.Open();
                 SQLiteCommand cmd = conn.CreateCommand();
                 try
                 {
-                    GetTrueConnection(ref connection);
-
                     PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
                     rdr = cmd.ExecuteReader();
                 }
