@@ -1124,6 +1124,8 @@ namespace TaldeRa.BaseCommon.Data
                     foreach (DataRow row in dt.Rows)
                     {
                         string tableName = row["table_name"].ToString();
+                        if (tableName == "sqlite_sequence")
+                            continue;
 
                         string tablesql = row["table_definition"].ToString();
                         tablesql = tablesql.Substring(tablesql.IndexOf("("), tablesql.Length - tablesql.IndexOf("("));
