@@ -75,11 +75,11 @@ namespace TaldeRa.BaseCommon
 
                 ImageFormat format = ImageFormat.Gif;
                 // The output format follows the source file's extension, not the output name. Any
-                // extension missing from the switch, including ".jpeg" and ".tiff", falls back to
-                // GIF.
+                // extension missing from the switch falls back to GIF.
                 switch (file.Extension.ToLower())
                 {
                     case ".jpg":
+                    case ".jpeg":
                         format = ImageFormat.Jpeg;
                         break;
                     case ".gif":
@@ -92,6 +92,7 @@ namespace TaldeRa.BaseCommon
                         format = ImageFormat.Bmp;
                         break;
                     case ".tif":
+                    case ".tiff":
                         format = ImageFormat.Tiff;
                         break;
                     case ".wmf":
@@ -119,8 +120,8 @@ namespace TaldeRa.BaseCommon
                 fs = new System.IO.FileStream(outPicFileFullName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 if (fs != null)
                 {
-                    fs.Write(nbytes, 0, nbytes.Length);
-                    fs.Close();
+                    using (fs)
+                        fs.Write(nbytes, 0, nbytes.Length);
                 }
                 isn = true;
             }
@@ -132,13 +133,13 @@ namespace TaldeRa.BaseCommon
             finally
             {
                 // Dispose is called a second time here on objects already disposed in the success
-                // path. The whole block sits in an empty catch because any of the three may still
-                // be null if loading failed.
+                // path. Any of the three may still be null if loading failed, so each is disposed
+                // only when set.
                 try
                 {
-                    mark.Dispose();
-                    img.Dispose();
-                    g.Dispose();
+                    mark?.Dispose();
+                    img?.Dispose();
+                    g?.Dispose();
                 }
                 catch { }
             }
@@ -212,6 +213,7 @@ namespace TaldeRa.BaseCommon
                 switch (file.Extension.ToLower())
                 {
                     case ".jpg":
+                    case ".jpeg":
                         format = ImageFormat.Jpeg;
                         break;
                     case ".gif":
@@ -224,6 +226,7 @@ namespace TaldeRa.BaseCommon
                         format = ImageFormat.Bmp;
                         break;
                     case ".tif":
+                    case ".tiff":
                         format = ImageFormat.Tiff;
                         break;
                     case ".wmf":
@@ -246,8 +249,8 @@ namespace TaldeRa.BaseCommon
                 fs = new System.IO.FileStream(outPicFileFullName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 if (fs != null)
                 {
-                    fs.Write(nbytes, 0, nbytes.Length);
-                    fs.Close();
+                    using (fs)
+                        fs.Write(nbytes, 0, nbytes.Length);
                 }
                 isn = true;
             }
@@ -260,9 +263,9 @@ namespace TaldeRa.BaseCommon
             {
                 try
                 {
-                    mark.Dispose();
-                    img.Dispose();
-                    g.Dispose();
+                    mark?.Dispose();
+                    img?.Dispose();
+                    g?.Dispose();
                 }
                 catch { }
             }
@@ -355,7 +358,8 @@ namespace TaldeRa.BaseCommon
                     else
                     { 
                         //不需生成小图，直接复制原图
-                        File.Copy(srcFileFullName, disFileFullName);
+                        srcImage.Dispose();
+                        File.Copy(srcFileFullName, disFileFullName, true);
                         return true;
                     }         
                     break;
@@ -366,7 +370,8 @@ namespace TaldeRa.BaseCommon
                     }
                     else
                     {
-                        File.Copy(srcFileFullName, disFileFullName);
+                        srcImage.Dispose();
+                        File.Copy(srcFileFullName, disFileFullName, true);
                        return true;
                     }
                     break;
@@ -380,7 +385,8 @@ namespace TaldeRa.BaseCommon
                         }
                         else
                         {
-                            File.Copy(srcFileFullName, disFileFullName);
+                            srcImage.Dispose();
+                            File.Copy(srcFileFullName, disFileFullName, true);
                             return true;
                         }
                     }
@@ -392,7 +398,8 @@ namespace TaldeRa.BaseCommon
                         }
                         else
                         {
-                            File.Copy(srcFileFullName, disFileFullName);
+                            srcImage.Dispose();
+                            File.Copy(srcFileFullName, disFileFullName, true);
                             return true;
                         }
                     }
@@ -443,7 +450,8 @@ namespace TaldeRa.BaseCommon
                     else
                     {
                         //不需生成小图，直接复制原图
-                        File.Copy(srcFileFullName, disFileFullName);
+                        srcImage.Dispose();
+                        File.Copy(srcFileFullName, disFileFullName, true);
                         return true;
                     }
                     break;
@@ -454,7 +462,8 @@ namespace TaldeRa.BaseCommon
                     }
                     else
                     {
-                        File.Copy(srcFileFullName, disFileFullName);
+                        srcImage.Dispose();
+                        File.Copy(srcFileFullName, disFileFullName, true);
                         return true;
                     }
                     break;
@@ -467,7 +476,8 @@ namespace TaldeRa.BaseCommon
                         }
                         else
                         {
-                            File.Copy(srcFileFullName, disFileFullName);
+                            srcImage.Dispose();
+                            File.Copy(srcFileFullName, disFileFullName, true);
                             return true;
                         }
                     }
@@ -479,7 +489,8 @@ namespace TaldeRa.BaseCommon
                         }
                         else
                         {
-                            File.Copy(srcFileFullName, disFileFullName);
+                            srcImage.Dispose();
+                            File.Copy(srcFileFullName, disFileFullName, true);
                             return true;
                         }
                     }
@@ -654,14 +665,13 @@ namespace TaldeRa.BaseCommon
             int height = img.Height / compressionRatio;
 
             Bitmap bmp = new Bitmap(width, height);
-            // MakeTransparent runs on the blank canvas before drawing. Pixels drawn from img
-            // afterwards keep their own colours, including the chosen colour. The input image is
-            // not disposed here.
-            bmp.MakeTransparent(Color);
+            // MakeTransparent runs on the drawn canvas, so pixels of the chosen colour become
+            // transparent. The input image is not disposed here.
             Graphics graphics = Graphics.FromImage(bmp);
             graphics.DrawImage(img, new Rectangle(0, 0, bmp.Width, height), 0, 0, img.Width, img.Height, GraphicsUnit.Pixel);
             graphics.Dispose();
             graphics = null;
+            bmp.MakeTransparent(Color);
             return bmp;
         }
         /// <summary>
@@ -729,6 +739,8 @@ namespace TaldeRa.BaseCommon
                         }
                     }
                 }
+                srcBitMap.Dispose();
+                image.Dispose();
                 // A clone is returned because the using block disposes oldBmp when it exits.
                 return (Bitmap)oldBmp.Clone();
             }
@@ -743,8 +755,8 @@ namespace TaldeRa.BaseCommon
         public static Bitmap ChangeOpacity255(Image image, int compressionRatio = 1)
         {
             // GetThumbnailImage replaces the local reference. The caller's original image is
-            // neither changed nor disposed, and the intermediate image and srcBitMap are not
-            // disposed either.
+            // neither changed nor disposed; the intermediate image and srcBitMap are disposed
+            // before returning.
             int width = image.Width / compressionRatio;
             int height = image.Height / compressionRatio;
             //压缩图片
@@ -791,6 +803,8 @@ namespace TaldeRa.BaseCommon
                         }
                     }
                 }
+                srcBitMap.Dispose();
+                image.Dispose();
                 return (Bitmap)oldBmp.Clone();
             }
         }
@@ -826,6 +840,7 @@ namespace TaldeRa.BaseCommon
             //绘制指定图像，使其左上角位于指定位置
             using (Image copy = new Bitmap(_image))
             {
+                g.Clear(Color.Transparent);
                 g.DrawImage(copy, new Point(recDest.X, recDest.Y));
             }
 
@@ -833,8 +848,8 @@ namespace TaldeRa.BaseCommon
             g.Transform = oldMatrix;
             //回收资源
             g.Dispose();
-            // The image is drawn from a copy of itself, so the rotated copy overwrites its own
-            // pixels and is clipped to the original bounds.
+            // The image is cleared and drawn from a copy of itself, so only the rotated copy
+            // remains, clipped to the original bounds.
             g= null;
         }
  
@@ -869,7 +884,7 @@ namespace TaldeRa.BaseCommon
                 //获得Graphics对象
                 g = System.Drawing.Graphics.FromImage(bmp);
                 //封装了扭转坐标
-                Point pStart = _point; 
+                Point pStart = new Point(recDest.Left + recDest.Width / 2, recDest.Top + recDest.Height / 2);
                 //围绕指定的坐标（相对坐标系统中）平移此坐标系统的原点，这是沿水平方向和垂直方向进行的。
                 g.TranslateTransform(pStart.X, pStart.Y);
                 //在此坐标系统顺时针旋转

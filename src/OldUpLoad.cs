@@ -151,7 +151,7 @@ namespace TaldeRa.BaseCommon
                                 return strPic + "$1";
                             }
                             PostedFile.SaveAs(filePath);
-                            strPic = _fileName;
+                            strPic = _NewFileName;
                             return strPic + "$1";
                         }
                     }
@@ -185,7 +185,7 @@ namespace TaldeRa.BaseCommon
         {
             if (Sleep) System.Threading.Thread.Sleep(3);
             string result = "";
-            System.Random random = new Random();
+            System.Random random = new Random(Guid.NewGuid().GetHashCode());
             for (int i = 0; i < Length; i++)
             {
                 result += random.Next(10).ToString();

@@ -106,8 +106,7 @@ namespace TaldeRa.BaseCommon.Data
                 retObj = (T)formatter.Deserialize(objectStream);
             }
             // Any failure while resetting the key is swallowed and the copy is returned with its
-            // Id unchanged. A non-numeric Id property is one such case, because setting an int -1
-            // on it throws.
+            // Id unchanged. An Id property that -1 cannot be converted to is one such case.
             try
             {
                 // With iscloneprimarykey == true the copy keeps the source's key.
@@ -121,11 +120,10 @@ namespace TaldeRa.BaseCommon.Data
                         foreach (PropertyInfo prop in props)
                         {
                             // Only the first property named "id" in any case gets the value; the
-                            // loop stops there. The boxed value is an int, so the property must
-                            // accept an int.
+                            // loop stops there. -1 is converted to the property's own type.
                             if (prop.Name.ToLower() == "id")
                             {
-                                prop.SetValue(retObj, -1, null);
+                                prop.SetValue(retObj, Convert.ChangeType(-1, prop.PropertyType), null);
                                 break;
                             }
                         }
@@ -464,10 +462,11 @@ namespace TaldeRa.BaseCommon.Data
                                     //主键
                                     if (_strPrimaryKey.Substring(_strPrimaryKey.IndexOf("[") + 1, _strPrimaryKey.IndexOf("]") - 1).ToUpper() != "ID") { arrfiled.Add(_strPrimaryKey.Substring(_strPrimaryKey.IndexOf("[") + 1, _strPrimaryKey.IndexOf("]") - 1)); }
                                 } else {
-                                    // Unbracketed form: whitespace runs become commas, so " Name
-                                    // TEXT NOT NULL" becomes ",Name,TEXT,NOT,NULL". Index 1 is
-                                    // then the first word, the column name.
-                                    _strPrimaryKey = regex.Replace(_strfiled, ",");
+                                    // Unbracketed form: the piece is trimmed, whitespace runs become
+                                    // commas and one leads, so "(Name TEXT NOT NULL" or " Name TEXT
+                                    // NOT NULL" becomes ",Name,TEXT,NOT,NULL". Index 1 is then the
+                                    // first word, the column name.
+                                    _strPrimaryKey = "," + regex.Replace(_strfiled.Replace("(", " ").Trim(), ",");
                                     _strPrimaryKey = _strPrimaryKey.Replace("(", "");
                                     if (!string.IsNullOrEmpty(_strPrimaryKey)) {
                                         string[] primarykeys = _strPrimaryKey.Split(',');
@@ -542,7 +541,7 @@ namespace TaldeRa.BaseCommon.Data
                                     //主键
                                     arrfiled.Add(_strPrimaryKey.Substring(_strPrimaryKey.IndexOf("[") + 1, _strPrimaryKey.IndexOf("]") - 1));
                                 } else {
-                                    _strPrimaryKey = regex.Replace(_strfiled, ",");
+                                    _strPrimaryKey = "," + regex.Replace(_strfiled.Replace("(", " ").Trim(), ",");
                                     _strPrimaryKey = _strPrimaryKey.Replace("(", "");
                                     if (!string.IsNullOrEmpty(_strPrimaryKey)) {
                                         string[] primarykeys = _strPrimaryKey.Split(',');
@@ -608,7 +607,7 @@ namespace TaldeRa.BaseCommon.Data
                                     string _key = _strPrimaryKey.Substring(_strPrimaryKey.IndexOf("[") + 1, _strPrimaryKey.IndexOf("]") - 1);
                                     if (_key.ToUpper() != "ID") { arrfiled += _key + ","; }
                                 } else {
-                                    _strPrimaryKey = regex.Replace(_strfiled, ",");
+                                    _strPrimaryKey = "," + regex.Replace(_strfiled.Replace("(", " ").Trim(), ",");
                                     _strPrimaryKey = _strPrimaryKey.Replace("(", "");
                                     if (!string.IsNullOrEmpty(_strPrimaryKey)) {
                                         string[] primarykeys = _strPrimaryKey.Split(',');
@@ -672,7 +671,7 @@ namespace TaldeRa.BaseCommon.Data
                                     string _key = _strPrimaryKey.Substring(_strPrimaryKey.IndexOf("[") + 1, _strPrimaryKey.IndexOf("]") - 1);
                                     arrfiled += _key + ",";
                                 } else {
-                                    _strPrimaryKey = regex.Replace(_strfiled, ",");
+                                    _strPrimaryKey = "," + regex.Replace(_strfiled.Replace("(", " ").Trim(), ",");
                                     _strPrimaryKey = _strPrimaryKey.Replace("(", "");
                                     if (!string.IsNullOrEmpty(_strPrimaryKey)) {
                                         string[] primarykeys = _strPrimaryKey.Split(',');
@@ -751,10 +750,9 @@ namespace TaldeRa.BaseCommon.Data
                     {
                         object val = dicfiledval[fd];//值
                         // The checks run in this order, and "int" is found in "int32", "int64" and
-                        // "uint16". A long property therefore gets an int from Convert.ToInt32,
-                        // which SetValue rejects with an exception.
+                        // "uint16", so each integer property gets the value in its own type.
                         if (editorType.IndexOf("int") >= 0)
-                            prop.SetValue(t, Convert.ToInt32(val), null);
+                            prop.SetValue(t, Convert.ChangeType(val, prop.PropertyType), null);
                         else if (editorType.IndexOf("string") >= 0)
                             prop.SetValue(t, Convert.ToString(val), null);
                         else if (editorType.IndexOf("decimal") >= 0)
@@ -765,8 +763,6 @@ namespace TaldeRa.BaseCommon.Data
                             prop.SetValue(t, Convert.ToBoolean(val), null);
                         else if (editorType.IndexOf("datetime") >= 0)
                             prop.SetValue(t, Convert.ToDateTime(val), null);
-                        // The loop stops after the first property found in the dictionary.
-                        break;
                     }
                 }
             }
@@ -784,7 +780,6 @@ namespace TaldeRa.BaseCommon.Data
                         // Field values are set without conversion, so the value type must match
                         // the field type.
                         filed.SetValue(t, val);
-                        break;
                     }
                 }
             }

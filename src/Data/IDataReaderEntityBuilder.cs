@@ -71,9 +71,16 @@ namespace TaldeRa.BaseCommon.Data
                     generator.Emit(OpCodes.Ldarg_0);
                     generator.Emit(OpCodes.Ldc_I4, i);
                     generator.Emit(OpCodes.Callvirt, getValueMethod);
-                    // This unboxes to the column's own type, not the property's type. A column of
-                    // type long feeding an int property gives invalid IL or a cast failure.
-                    generator.Emit(OpCodes.Unbox_Any, dataRecord.GetFieldType(i));
+                    // A column of another type than the property's (or its nullable's) underlying
+                    // type is converted with Convert.ChangeType before the unbox to the property type.
+                    Type propertyType = Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
+                    if (propertyType != dataRecord.GetFieldType(i) && !propertyType.IsEnum)
+                    {
+                        generator.Emit(OpCodes.Ldtoken, propertyType);
+                        generator.Emit(OpCodes.Call, typeof(Type).GetMethod("GetTypeFromHandle"));
+                        generator.Emit(OpCodes.Call, typeof(Convert).GetMethod("ChangeType", new Type[] { typeof(object), typeof(Type) }));
+                    }
+                    generator.Emit(OpCodes.Unbox_Any, propertyInfo.PropertyType);
                     // Callvirt on the setter needs Entity to be a reference type, since the local
                     // holds the object reference.
                     generator.Emit(OpCodes.Callvirt, propertyInfo.GetSetMethod());
@@ -107,6 +114,7 @@ namespace TaldeRa.BaseCommon.Data
                     }
                 }
             } catch (Exception) {
+                throw;
             } finally {
                 // The reader is always closed here, so the caller must not read it again after
                 // this call.

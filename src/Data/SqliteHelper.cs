@@ -187,7 +187,7 @@ namespace TaldeRa.BaseCommon.Data
                 try
                 {
                     PrepareCommand(cmd, conn, null, cmdType, cmdText, null);
-                    rdr = cmd.ExecuteReader();
+                    rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 }
                 catch (Exception ex)
                 {
@@ -222,7 +222,7 @@ namespace TaldeRa.BaseCommon.Data
                 try
                 {
                     PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
-                    rdr = cmd.ExecuteReader();
+                    rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 }
                 catch (Exception ex)
                 {
@@ -703,7 +703,7 @@ namespace TaldeRa.BaseCommon.Data
                 if (ExistsDataBaseTable(TargetConnection, tableName) <= 0)
                 {
                     DataTable dt = GetTableCommand("Data Source=" + connection + ";Pooling=true;FailIfMissing=false;Password=" + password + ";");
-                    DataRow[] drs = dt.Select("table_name='" + tableName + "'");
+                    DataRow[] drs = dt?.Select("table_name='" + tableName + "'");
                     if (drs != null && drs.Length > 0)
                     {
                         string sql = drs[0]["table_definition"].ToString();
@@ -1183,7 +1183,7 @@ namespace TaldeRa.BaseCommon.Data
                         if (arrList.Count == 0)
                         {
                             string sql = "select * from " + tableName;
-                            DataTable table = ExecuteDataset(connecton, System.Data.CommandType.Text, sql).Tables[0];
+                            DataTable table = ExecuteDataset(connecton, System.Data.CommandType.Text, sql)?.Tables[0];
                             if (table != null)
                             {
                                 foreach (DataColumn column in table.Columns)
@@ -1422,7 +1422,7 @@ namespace TaldeRa.BaseCommon.Data
             try
             {
                 int num = 0;
-                string sql = "ALTER TABLE {0} ALTER COLUMN {1} {2}";
+                string sql = "BEGIN; ALTER TABLE {0} ADD COLUMN {1}_new {2}; UPDATE {0} SET {1}_new = {1}; ALTER TABLE {0} DROP COLUMN {1}; ALTER TABLE {0} RENAME COLUMN {1}_new TO {1}; COMMIT;";
                 sql = string.Format(sql, TableName, ColumnName, Dataype);
 
                 num = ExecuteNonQuery(connecton, System.Data.CommandType.Text, sql);
@@ -1591,7 +1591,7 @@ namespace TaldeRa.BaseCommon.Data
 
             Type t = obj.GetType();
 
-            str = "select * from " + t.Name + " " + ((strwhere == string.Empty) ? "" : "where " + strwhere);
+            str = "select * from " + t.Name + " " + (string.IsNullOrEmpty(strwhere) ? "" : "where " + strwhere);
 
             return str;
         }
@@ -1685,9 +1685,9 @@ namespace TaldeRa.BaseCommon.Data
                 string _strwhere = string.Empty;
 
                 if (id == -1)
-                    _strwhere = (strwhere == string.Empty ? "" : " where " + strwhere);
+                    _strwhere = (string.IsNullOrEmpty(strwhere) ? "" : " where " + strwhere);
                 else
-                    _strwhere = (strwhere == string.Empty ? " where ID=" + id.ToString() : " where " + strwhere);
+                    _strwhere = (string.IsNullOrEmpty(strwhere) ? " where ID=" + id.ToString() : " where " + strwhere);
 
                 str = string.Format(str, t.Name, strsetvalues, _strwhere);
             }
@@ -1741,9 +1741,9 @@ namespace TaldeRa.BaseCommon.Data
                 string _strwhere = string.Empty;
 
                 if (id == -1)
-                    _strwhere = (strwhere == string.Empty ? "" : " where " + strwhere);
+                    _strwhere = (string.IsNullOrEmpty(strwhere) ? "" : " where " + strwhere);
                 else
-                    _strwhere = (strwhere == string.Empty ? " where ID=" + id.ToString() : " where " + strwhere);
+                    _strwhere = (string.IsNullOrEmpty(strwhere) ? " where ID=" + id.ToString() : " where " + strwhere);
 
                 str = string.Format(str, t.Name, strsetvalues, _strwhere);
             }

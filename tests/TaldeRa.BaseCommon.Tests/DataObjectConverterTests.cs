@@ -141,7 +141,7 @@ namespace TaldeRa.BaseCommon.Tests
         }
 
         [Fact]
-        public void SetEntryValue_ConvertsOnlyTheFirstMatchingProperty_AndSetsTheFirstMatchingField()
+        public void SetEntryValue_ConvertsEachMatchingPropertyToItsType_AndSetsEachMatchingField()
         {
             var item = new Item();
             var values = new Dictionary<string, object> { { "Id", "12" }, { "Name", "twelve" }, { "Score", 5 }, { "Flag", true } };
@@ -149,9 +149,13 @@ namespace TaldeRa.BaseCommon.Tests
             DataObjectConverter.SetEntryValue(ref item, values);
 
             Assert.Equal(12, item.Id);
-            Assert.Null(item.Name);
+            Assert.Equal("twelve", item.Name);
             Assert.Equal(5, item.Score);
-            Assert.False(item.Flag);
+            Assert.True(item.Flag);
+
+            var person = new Person();
+            DataObjectConverter.SetEntryValue(ref person, new Dictionary<string, object> { { "ID", "5000000000" } });
+            Assert.Equal(5000000000L, person.ID);
         }
    
         [Fact]
@@ -160,7 +164,7 @@ namespace TaldeRa.BaseCommon.Tests
             using (var db = new TempDb())
             {
                 string cs = db.WithPeople("maps.db", null, "ann");
-                SqliteHelper.CreateTableCommand(cs, "create table Other ( Text TEXT, Num INT)");
+                SqliteHelper.CreateTableCommand(cs, "create table Other(Text TEXT,Num INT)");
 
                 Dictionary<string, ArrayList> arr = DataObjectConverter.GetArrTabAndField(cs);
                 Assert.Equal(2, arr.Count);

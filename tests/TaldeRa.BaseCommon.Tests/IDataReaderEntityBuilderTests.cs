@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using TaldeRa.BaseCommon.Data;
@@ -7,9 +8,15 @@ namespace TaldeRa.BaseCommon.Tests
 {
     public class IDataReaderEntityBuilderTests
     {
+        public class WidePerson
+        {
+            public long? ID { get; set; }
+            public long Age { get; set; }
+        }
+
         public class WrongPerson
         {
-            public string ID { get; set; }
+            public int Name { get; set; }
         }
 
         [Fact]
@@ -48,14 +55,19 @@ namespace TaldeRa.BaseCommon.Tests
         }
 
         [Fact]
-        public void ReaderToEntity_WithAColumnTypeUnlikeItsProperty_GivesAnEmptyListAndClosesTheReader()
+        public void ReaderToEntity_FillsNullableOrWiderProperties_AndThrowsForAValueAPropertyCannotTake()
         {
             using (var db = new TempDb())
             {
-                string cs = db.WithPeople("wrong.db", null, "ann");
-                IDataReader reader = SqliteHelper.GetIDataReader(cs, "select ID from Person");
+                string cs = db.WithPeople("wide.db", null, "ann");
 
-                Assert.Empty(IDataReaderEntityBuilder<WrongPerson>.ReaderToEntity<WrongPerson>(reader));
+                List<WidePerson> people = IDataReaderEntityBuilder<WidePerson>.ReaderToEntity<WidePerson>(SqliteHelper.GetIDataReader(cs, "select ID, Age from Person"));
+
+                Assert.Equal(1L, people[0].ID);
+                Assert.Equal(20L, people[0].Age);
+
+                IDataReader reader = SqliteHelper.GetIDataReader(cs, "select Name from Person");
+                Assert.ThrowsAny<Exception>(() => IDataReaderEntityBuilder<WrongPerson>.ReaderToEntity<WrongPerson>(reader));
                 Assert.True(reader.IsClosed);
             }
         }

@@ -107,6 +107,12 @@ namespace TaldeRa.BaseCommon.Tests
             AssertSameColor(Color.Blue, PixelOf(outPercent, 178, 88));
             AssertSameColor(Color.White, PixelOf(outPercent, 138, 71));
             AssertSameColor(Color.White, PixelOf(outPercent, 141, 91));
+
+            string jpeg = Path.Combine(dir, "src.jpeg");
+            Filled(100, 80, Color.White).Save(jpeg, ImageFormat.Jpeg);
+            Assert.True(ImageTool.Mark(jpeg, mark, Path.Combine(dir, "marked.jpeg"), 5, 6, 100));
+            using (var image = Image.FromFile(Path.Combine(dir, "marked.jpeg")))
+                Assert.Equal(ImageFormat.Jpeg.Guid, image.RawFormat.Guid);
         }
 
         [Fact]
@@ -157,6 +163,7 @@ namespace TaldeRa.BaseCommon.Tests
             foreach (ImageTool.LimitSideMode mode in Enum.GetValues(typeof(ImageTool.LimitSideMode)))
             {
                 string copy = Path.Combine(dir, "copy" + mode + ".png");
+                File.WriteAllText(copy, "old");
                 Assert.True(ImageTool.MakeSmallImage(src, copy, 30, mode));
                 Assert.Equal(File.ReadAllBytes(src), File.ReadAllBytes(copy));
             }
@@ -178,6 +185,8 @@ namespace TaldeRa.BaseCommon.Tests
                     Assert.Equal(new Size(10, 5), colour.Size);
                     AssertSameColor(Color.Red, colour.GetPixel(5, 2));
                 }
+                using (Bitmap removed = ImageTool.ChangeOpacityColor(red, Color.Red))
+                    Assert.Equal(0, removed.GetPixel(5, 5).A);
 
                 using (Bitmap sized = ImageTool.ChangeOpacityWidthHeight(red, 30, 40, 0.5f))
                 {
@@ -218,16 +227,26 @@ namespace TaldeRa.BaseCommon.Tests
                 using (Graphics g = Graphics.FromImage(image))
                     g.FillRectangle(Brushes.Red, 0, 0, 10, 20);
 
-                using (Image turned = ImageTool.GetRotateImage(image, new Point(10, 10), 180))
+                using (Image turned = ImageTool.GetRotateImage(image, Point.Empty, 180))
                 {
                     AssertSameColor(Color.White, ((Bitmap)turned).GetPixel(3, 10));
                     AssertSameColor(Color.Red, ((Bitmap)turned).GetPixel(16, 10));
+                }
+                using (Image quarter = ImageTool.GetRotateImage(image, Point.Empty, 90))
+                {
+                    AssertSameColor(Color.Red, ((Bitmap)quarter).GetPixel(10, 3));
+                    AssertSameColor(Color.White, ((Bitmap)quarter).GetPixel(10, 16));
                 }
 
                 ImageTool.DrawRotate(image, new Point(0, 0), 180);
 
                 AssertSameColor(Color.White, image.GetPixel(3, 10));
                 AssertSameColor(Color.Red, image.GetPixel(16, 10));
+
+                ImageTool.DrawRotate(image, new Point(0, 0), 45);
+
+                Assert.Equal(0, image.GetPixel(0, 0).A);
+                Assert.Equal(255, image.GetPixel(10, 10).A);
             }
 
             Assert.Equal(new Rectangle(0, 0, 50, 100), ImageTool.GetRotateRectangle(100, 50, 90));

@@ -79,7 +79,7 @@ namespace TaldeRa.BaseCommon.Tests
             Assert.Matches(@"^\d+\.txt\$1$", stamped);
             Assert.True(File.Exists(Path.Combine(dir, stamped.Replace("$1", ""))));
 
-            Assert.Equal("h.txt$1", NewUpload("h.txt", 10).Upload(0, 0, "1"));
+            Assert.Equal("副件h.txt$1", NewUpload("h.txt", 10).Upload(0, 0, "1"));
             Assert.True(File.Exists(Path.Combine(dir, "副件h.txt")));
         }
 

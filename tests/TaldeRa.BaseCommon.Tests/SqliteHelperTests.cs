@@ -36,6 +36,12 @@ namespace TaldeRa.BaseCommon.Tests
             Assert.Equal("bob", SqliteHelper.GetDataSet(cs, "Person", "Age=50").Tables[0].Rows[0]["Name"]);
             Assert.Equal(2, SqliteHelper.GetDataSet(path, "select * from Person").Tables[0].Rows.Count);
 
+            var opened = new List<SQLiteConnection>();
+            SQLiteConnectionEventHandler keep = (sender, e) =>
+            {
+                if (e.EventType == SQLiteConnectionEventType.Opened) opened.Add((SQLiteConnection)sender);
+            };
+            SQLiteConnection.Changed += keep;
             using (IDataReader reader = SqliteHelper.ExecuteIDataReader(path, CommandType.Text, "select Name from Person order by ID"))
             {
                 Assert.True(reader.Read());
@@ -50,6 +56,9 @@ namespace TaldeRa.BaseCommon.Tests
                 Assert.True(reader.Read());
             using (IDataReader reader = SqliteHelper.GetIDataReader(cs, "select * from Person"))
                 Assert.True(reader.Read());
+            SQLiteConnection.Changed -= keep;
+            Assert.Equal(4, opened.Count);
+            Assert.All(opened, connection => Assert.Equal(ConnectionState.Closed, connection.State));
         }
 
         [Fact]
@@ -109,7 +118,10 @@ namespace TaldeRa.BaseCommon.Tests
 
             Assert.Equal("0", SqliteHelper.AddTableColumnSql(cs, "Person", "Email", "TEXT"));
             Assert.Equal("ID,Name,Age,Email", SqliteHelper.GetTableAllField(cs, "Person"));
-            Assert.Equal("0", SqliteHelper.UpdateTableColumnSql(cs, "Person", "Email", "INT"));
+            SqliteHelper.ExecuteNonQuery(cs, CommandType.Text, "insert into Person (Name, Email) values ('ann', '12')");
+            SqliteHelper.UpdateTableColumnSql(cs, "Person", "Email", "INT");
+            Assert.Equal("integer", SqliteHelper.ExecuteScalar(cs, CommandType.Text, "select typeof(Email) from Person"));
+            Assert.Equal("ID,Name,Age,Email", SqliteHelper.GetTableAllField(cs, "Person"));
             Assert.Equal(0, SqliteHelper.CreateTableCommand(cs, "create table broken ("));
         }
 
