@@ -17,6 +17,8 @@ namespace TaldeRa.BaseCommon.Data
         /// </summary>
         private static readonly MethodInfo getValueMethod = typeof(IDataRecord).GetMethod("get_Item", new Type[] { typeof(int) });
         private static readonly MethodInfo isDBNullMethod = typeof(IDataRecord).GetMethod("IsDBNull", new Type[] { typeof(int) });
+        private static readonly MethodInfo getTypeFromHandleMethod = typeof(Type).GetMethod("GetTypeFromHandle");
+        private static readonly MethodInfo changeTypeMethod = typeof(Convert).GetMethod("ChangeType", new Type[] { typeof(object), typeof(Type) });
         private delegate Entity Load(IDataRecord dataRecord);
         private Load handler;
 
@@ -77,8 +79,8 @@ namespace TaldeRa.BaseCommon.Data
                     if (propertyType != dataRecord.GetFieldType(i) && !propertyType.IsEnum)
                     {
                         generator.Emit(OpCodes.Ldtoken, propertyType);
-                        generator.Emit(OpCodes.Call, typeof(Type).GetMethod("GetTypeFromHandle"));
-                        generator.Emit(OpCodes.Call, typeof(Convert).GetMethod("ChangeType", new Type[] { typeof(object), typeof(Type) }));
+                        generator.Emit(OpCodes.Call, getTypeFromHandleMethod);
+                        generator.Emit(OpCodes.Call, changeTypeMethod);
                     }
                     generator.Emit(OpCodes.Unbox_Any, propertyInfo.PropertyType);
                     // Callvirt on the setter needs Entity to be a reference type, since the local
